@@ -1,0 +1,9 @@
+using System;
+
+namespace BinEditor
+{
+    /// <summary>
+    /// Receives the grid's scroll position.
+    /// </summary>
+    public delegate void onBinAsciiGridScrollMove(Int32 position);
+}
