@@ -217,6 +217,9 @@ namespace BinEditor
         /// </summary>
         public void ClearAll()
         {
+            // reset selection
+            this.BinGrid.ClearSelected();
+
             // init hidden memory
             mTmp = new ArrayList();
 
@@ -227,9 +230,6 @@ namespace BinEditor
 
             // update state
             this.AdjustScrollbars();
-
-            // reset selection
-            this.BinGrid.ClearSelected();
 
             // update state
             this.Refresh();
@@ -830,9 +830,9 @@ namespace BinEditor
 
             vScrollBar.Height = sz.Height;
 
-            // Resizing rebuilds the grid rows, always with the default column count: the rows that
+            // Resizing rebuilds the grid rows with the current column count: the rows that
             // fit plus two spare. For example, 408 px / 20 px gives (20 + 2) * 16 = 352 cells.
-            SetGridCount(((Size.Height / CellSize.Height) + 2) * DEFAULT_COLUMN_COUNT, DEFAULT_COLUMN_COUNT);
+            SetGridCount(((Size.Height / CellSize.Height) + 2) * ColumnCount, ColumnCount);
 
             AdjustScrollbars();
 

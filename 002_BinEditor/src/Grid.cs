@@ -323,6 +323,19 @@ namespace BinEditor
             Invalidate();
         }
 
+		public Grid()
+		{
+			allowedSigns = new ArrayList();
+			cellSelecter = new CellSelecter(this);
+			editedText = "";
+			textHeight = -1;
+			vScrollBar = new VScrollBarEx();
+			vScrollBar.Visible = false;
+			vScrollBar.ValueChanged += new System.EventHandler(this.vScrollBar_ValueChanged);
+			this.Controls.Add(vScrollBar);
+			InitializeComponent();
+		}
+
 		private void InitializeComponent()
 		{
 			this.Name =					"Grid";
@@ -506,6 +519,7 @@ namespace BinEditor
 				if(rowPos>0)
 				{
 					rowPos-=CellSize.Height;
+					pos+=CellSize.Height;
 					if(row==r)
 					{
 						vScrollBar.Value=pos-CellSize.Height;
@@ -637,6 +651,7 @@ namespace BinEditor
 					if(c1 != null && ((BinTag)c1.Tag).ADDRESS!=-1)
 					{
 						SetSelected(c1);
+						editedCell=null;
 						editedText="";
 						return;
 					}
