@@ -187,6 +187,8 @@ namespace BinEditor
                 // the address column at 50 px, so rows stay aligned across the grids.
                 this.ASCIIGrid.CellSize = new Size(8, value.Height);
                 this.addressGrid.CellSize = new Size(50, value.Height);
+                // Rows are rebuilt for the new height, as a resize does.
+                SetGridCount(((Size.Height / value.Height) + 2) * ColumnCount, ColumnCount);
                 AdjustScrollbars();
                 LockUpdates = false;
             }
@@ -531,6 +533,14 @@ namespace BinEditor
         /// </summary>
         private void ChangeBinCellText(Cell c)
         {
+            // A cell past the end of the data (ADDRESS -1) stores nothing, raises nothing and is
+            // blanked again.
+            if (((BinTag)c.Tag).ADDRESS == -1)
+            {
+                c.Text = "";
+                return;
+            }
+
             // Subscribers are notified before the byte is stored, so they still see the previous
             // buffer contents.
             if (OnSetCellText != null)
@@ -792,11 +802,11 @@ namespace BinEditor
 
             int i = 0;
 
-            // Each char is cast to a byte, so only its low 8 bits are kept.
-            foreach (char c in b)
+            // The first count chars are taken; each is cast to a byte, so only its low 8 bits are kept.
+            for (; i < count; i++)
 
 
-                bz[i++] = (byte)c;
+                bz[i] = (byte)b[i];
             AddBytes(bz, count);
         }
         private void AddBytes(byte[] b, int count)

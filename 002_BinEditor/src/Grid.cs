@@ -396,6 +396,7 @@ namespace BinEditor
 			}
 			int realXPos=0;
 			if (ShowGrid) return;
+			Pen pen=new Pen(GridLineColor,1);
 			realPos=0;
 			pos =0;
 			foreach(Row r in rowList)
@@ -410,7 +411,7 @@ namespace BinEditor
 				realXPos+=CellSize.Height;
 				
 				g.DrawLine(
-					new Pen(GridLineColor,1),
+					pen,
 					0,
 					realXPos,
 					CellSize.Width*ColumnCount,
@@ -419,11 +420,12 @@ namespace BinEditor
 				if(realPos>ClientRectangle.Bottom) break;
 				realPos+=CellSize.Height;
 			}
+			pen.Dispose();
 		}
 
 		public virtual void DrawBackground(Graphics g)
 		{
-			g.FillRectangle(new SolidBrush(this.BackColor), 0, 0, ClientRectangle.Width, ClientRectangle.Height);
+			using(SolidBrush b=new SolidBrush(this.BackColor)) g.FillRectangle(b, 0, 0, ClientRectangle.Width, ClientRectangle.Height);
 		}
 
 		public void InvalidateCell(Cell cell, bool forceUpdate)
@@ -444,7 +446,9 @@ namespace BinEditor
 			{
 				if(r==cell.row)
 				{
-					Rectangle cRect=new Rectangle(0,yPos,0,CellSize.Height);
+					// Draw skips whole rows above the scroll position, so the offset is rounded up
+					// to a row.
+					Rectangle cRect=new Rectangle(0,yPos-(firstRowPosition+CellSize.Height-1)/CellSize.Height*CellSize.Height,0,CellSize.Height);
 					cRect.Width=mCellSize.Width;
 					foreach(Cell c in r.cellList)
 					{
@@ -460,7 +464,7 @@ namespace BinEditor
 
 		private int GetFirstVisibleRowPosition()
 		{
-			int retVal=0;
+			int retVal=ROW_OFFSET*CellSize.Height;
 			if(!VisibleVScrollBar) return retVal;
 			return vScrollBar.Value;
 		}
@@ -655,6 +659,7 @@ namespace BinEditor
 						editedText="";
 						return;
 					}
+					editedCell=null;
 					ClearSelected();
 				}
 			}

@@ -131,10 +131,10 @@ namespace BinEditor
 			Color lightBckClr=IsSelect?Color.FromArgb(255,SystemColors.Highlight ):backColor;
 			if(IsSelect)tClr=SystemColors.HighlightText;
 
-			g.FillRectangle(new SolidBrush(lightBckClr), rc);
+			using(SolidBrush b=new SolidBrush(lightBckClr)) g.FillRectangle(b, rc);
 			if (row.grid.ShowGrid)
 			{
-				g.DrawRectangle(new Pen(row.grid.GridLineColor, (float)(1)), rc);
+				using(Pen p=new Pen(row.grid.GridLineColor, (float)(1))) g.DrawRectangle(p, rc);
 			}
 
 			int bufHeight=row.grid.textHeight;
@@ -150,6 +150,7 @@ namespace BinEditor
 			Font fnt=new Font(row.grid.FontName,bufHeight,row.grid.FontStyle,GraphicsUnit.Pixel);
 			SolidBrush sb=new SolidBrush(tClr);
 			g.DrawString(text, fnt, sb, rc, sf);
+			sb.Dispose(); fnt.Dispose(); sf.Dispose();
 		}
 
 		/// <summary>

@@ -46,7 +46,7 @@ namespace BinEditor.Tests
         public void AddBytesShowsHexTextAndAddresses()
         {
             Load(40);
-            grid.AddBytes(new[] { 'z' }, 1);
+            grid.AddBytes(new[] { 'z', 'y' }, 1);
             Assert.Equal(41, grid.Count);
             Assert.Equal("21", Hex(0x21).Text);
             Assert.Equal("!", Text(0x21).Text);
@@ -177,6 +177,16 @@ namespace BinEditor.Tests
             Assert.Equal("A0", Hex(0).Text);
             Assert.Empty(SelectedCells());
             Assert.Equal(0x25, bin.GetFirstSelectedAddress());
+
+            // The hidden selection now lies past the end of the data: typing there stores nothing.
+            Host.Click(bin, Hex(319));
+            bar.Value = bar.Maximum - bar.LargeChange + 1;
+            var set = new List<Cell>();
+            grid.OnSetCellText += set.Add;
+            Host.Keys(bin, Keys.A, Keys.B);
+            Assert.Empty(set);
+            Assert.Equal(1000, grid.Count);
+            Assert.Equal("", Hex(319).Text);
         }
 
         [Fact]
@@ -211,6 +221,9 @@ namespace BinEditor.Tests
             Load(400);
             Assert.True(grid.VisibleVScrollBar);
             Assert.Equal(208 - 1, bar.Height);
+            grid.CellSize = new Size(24, 10);
+            Load(16);
+            Assert.Equal("0x140", Address(20));
             grid.LockUpdates = true;
             Assert.True(bin.LockUpdates && ascii.LockUpdates && address.LockUpdates);
         }

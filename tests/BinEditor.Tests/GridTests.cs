@@ -42,6 +42,9 @@ namespace BinEditor.Tests
                 Assert.Same(g.rowList[3].GetCell(1), g.GetCellFromPoint(new Point(30, 45)));
                 g.EnsureVisible(g.rowList[0]);
                 Assert.Equal(0, bar.Value);
+                bar.Value = 45;
+                Cell c = g.rowList[3].GetCell(1);
+                Assert.Same(c, g.GetCellFromPoint(Host.Center(g, c)));
                 f.Refresh();
             }
         }
@@ -55,6 +58,8 @@ namespace BinEditor.Tests
                 g.VisibleVScrollBar = true;
                 Assert.False(g.VisibleVScrollBar);
                 Assert.False(Host.Part<VScrollBarEx>(g, "vScrollBar").Visible);
+                g.ROW_OFFSET = 1;
+                Assert.Same(g.rowList[1].GetCell(0), g.GetCellFromPoint(new Point(5, 5)));
             }
         }
 
