@@ -802,7 +802,8 @@ namespace BinEditor
 
             int i = 0;
 
-            // The first count chars are taken; each is cast to a byte, so only its low 8 bits are kept.
+            // The first count chars are taken; each is cast to a byte, so only its low 8 bits are
+            // kept.
             for (; i < count; i++)
 
 

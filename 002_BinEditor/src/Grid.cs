@@ -650,16 +650,15 @@ namespace BinEditor
 				{
 					OnChangeCellText(cellSelecter.SELECTED[0]);
 					Cell c1=GetNextCell(cellSelecter.SELECTED[0]);
+					editedCell=null;
 					// ADDRESS -1 marks a non-addressable cell; typing never advances onto one and
 					// clears the selection instead.
 					if(c1 != null && ((BinTag)c1.Tag).ADDRESS!=-1)
 					{
 						SetSelected(c1);
-						editedCell=null;
 						editedText="";
 						return;
 					}
-					editedCell=null;
 					ClearSelected();
 				}
 			}
