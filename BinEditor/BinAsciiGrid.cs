@@ -201,7 +201,7 @@ namespace BinEditor
         {
             get
             {
-                return mTmp.Count;
+                return mBytes.Count;
             }
         }
 
@@ -223,7 +223,7 @@ namespace BinEditor
             this.BinGrid.ClearSelected();
 
             // init hidden memory
-            mTmp = new ArrayList();
+            mBytes = new ArrayList();
 
             // reset view
             vScrollBar.Value = 0;
@@ -252,7 +252,7 @@ namespace BinEditor
 
         private int VScrollMax = 0;
 
-        private ArrayList mTmp = new ArrayList();
+        private ArrayList mBytes = new ArrayList();
 
         #endregion
 
@@ -327,7 +327,7 @@ namespace BinEditor
             this.addressGrid.FontName = "Arial";
             this.addressGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.addressGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
-            this.addressGrid.GridOpacity = ((byte)(100));
+            this.addressGrid.GridOpacity = 100;
             this.addressGrid.IsEditable = false;
             this.addressGrid.IsEdited = false;
             this.addressGrid.IsSelectable = false;
@@ -350,7 +350,7 @@ namespace BinEditor
             this.ASCIIGrid.FontName = "Microsoft Sans Serif";
             this.ASCIIGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.ASCIIGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
-            this.ASCIIGrid.GridOpacity = ((byte)(100));
+            this.ASCIIGrid.GridOpacity = 100;
             this.ASCIIGrid.IsEditable = false;
             this.ASCIIGrid.IsEdited = false;
             this.ASCIIGrid.IsSelectable = false;
@@ -408,7 +408,7 @@ namespace BinEditor
             this.BinGrid.FontName = "Microsoft Sans Serif";
             this.BinGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.BinGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
-            this.BinGrid.GridOpacity = ((byte)(100));
+            this.BinGrid.GridOpacity = 100;
             this.BinGrid.IsEditable = false;
             this.BinGrid.IsEdited = false;
             this.BinGrid.IsSelectable = false;
@@ -548,7 +548,7 @@ namespace BinEditor
 
             // An edit at or past the end of the stored bytes clears the selection. SetCellValue
             // then extends the buffer to reach that address.
-            if (((BinTag)c.Tag).ADDRESS >= mTmp.Count)
+            if (((BinTag)c.Tag).ADDRESS >= mBytes.Count)
                 this.BinGrid.ClearSelected();
 
             if (c.Text != null && c.Text != "")
@@ -616,7 +616,7 @@ namespace BinEditor
 
 
                 Row BinGridRow = BinGrid.AddRow();
-                Row AscciGridRow = ASCIIGrid.AddRow();
+                Row ASCIIGridRow = ASCIIGrid.AddRow();
                 Row AddressColumnLine = addressGrid.AddRow();
 
                 Cell addressCell = new Cell(AddressColumnLine);
@@ -628,16 +628,16 @@ namespace BinEditor
                 for (i = 0; i < ColumnCount; i++)
                 {
                     Cell BinGridCell = new Cell(BinGridRow);
-                    Cell ScciGridCell = new Cell(AscciGridRow);
+                    Cell ASCIIGridCell = new Cell(ASCIIGridRow);
 
                     BinGridCell.Text = "";
-                    ScciGridCell.Text = "";
+                    ASCIIGridCell.Text = "";
 
                     BinGridCell.BackColor = GetBackColorFromAddress(g + i);
-                    ScciGridCell.BackColor = ASCIIColor;
+                    ASCIIGridCell.BackColor = ASCIIColor;
 
                     BinGridRow.AddCell(BinGridCell);
-                    AscciGridRow.AddCell(ScciGridCell);
+                    ASCIIGridRow.AddCell(ASCIIGridCell);
                 }
             }
 
@@ -658,7 +658,7 @@ namespace BinEditor
             LastAddCellAddr += ColumnCount;
 
             Row BinGridRow = BinGrid.AddRow();
-            Row AscciGridRow = ASCIIGrid.AddRow();
+            Row ASCIIGridRow = ASCIIGrid.AddRow();
             Row AddressColumnLine = addressGrid.AddRow();
 
             Cell addressCell = new Cell(AddressColumnLine);
@@ -670,16 +670,16 @@ namespace BinEditor
             for (j = 0; j < ColumnCount; j++)
             {
                 Cell BinGridCell = new Cell(BinGridRow);
-                Cell ScciGridCell = new Cell(AscciGridRow);
+                Cell ASCIIGridCell = new Cell(ASCIIGridRow);
 
                 BinGridCell.Text = "";
-                ScciGridCell.Text = "";
+                ASCIIGridCell.Text = "";
 
                 BinGridCell.BackColor = GetBackColorFromAddress(addr + j);
-                ScciGridCell.BackColor = ASCIIColor;
+                ASCIIGridCell.BackColor = ASCIIColor;
 
                 BinGridRow.AddCell(BinGridCell);
-                AscciGridRow.AddCell(ScciGridCell);
+                ASCIIGridRow.AddCell(ASCIIGridCell);
             }
         }
 
@@ -709,7 +709,7 @@ namespace BinEditor
 
 
                 Row BinGridRow = BinGrid.AddRow();
-                Row AscciGridRow = ASCIIGrid.AddRow();
+                Row ASCIIGridRow = ASCIIGrid.AddRow();
                 Row AddressColumnLine = addressGrid.AddRow();
                 Cell addressCell = new Cell(AddressColumnLine);
                 addressCell.Text = "0x" + g.ToString("X");
@@ -719,20 +719,20 @@ namespace BinEditor
                 for (i = 0; i < columnCount; i++)
                 {
                     Cell BinGridCell = new Cell(BinGridRow);
-                    Cell ScciGridCell = new Cell(AscciGridRow);
+                    Cell ASCIIGridCell = new Cell(ASCIIGridRow);
 
                     BinGridCell.Text = "";
-                    ScciGridCell.Text = "";
+                    ASCIIGridCell.Text = "";
 
                     BinGridCell.BackColor = GetBackColorFromAddress(g + i);
-                    ScciGridCell.BackColor = ASCIIColor;
+                    ASCIIGridCell.BackColor = ASCIIColor;
 
                     // Each hex cell's tag links it to its text-column cell and its address.
                     // FillRows and ChangeBinCellText rely on this tag being a BinTag.
-                    BinGridCell.Tag = new BinTag(ScciGridCell, g + i, 0);
+                    BinGridCell.Tag = new BinTag(ASCIIGridCell, g + i, 0);
 
                     BinGridRow.AddCell(BinGridCell);
-                    AscciGridRow.AddCell(ScciGridCell);
+                    ASCIIGridRow.AddCell(ASCIIGridCell);
                 }
             }
             AdjustScrollbars();
@@ -757,26 +757,26 @@ namespace BinEditor
             // Writing past the end grows the buffer and fills the gap with 0xFF, the same value
             // GetCellValueB reports for unstored addresses. For example, with 10 bytes stored,
             // writing address 12 appends 3 bytes.
-            if (this.mTmp.Count <= addr)
+            if (this.mBytes.Count <= addr)
             {
-                byte[] bt = new byte[addr - mTmp.Count + 1];
-                for (int i = 0; i <= addr - mTmp.Count; i++)
+                byte[] bt = new byte[addr - mBytes.Count + 1];
+                for (int i = 0; i <= addr - mBytes.Count; i++)
                     bt[i] = 0xFF;
-                this.mTmp.AddRange(bt);
+                this.mBytes.AddRange(bt);
                 AdjustScrollbars();
             }
-            mTmp[addr] = val;
+            mBytes[addr] = val;
 
 
             // Address 35 with 16 columns maps to row 2, column 3. The row is updated directly only
             // if it exists in the grid, and FillRows then redraws the current window.
-            int sc = addr % BinGrid.ColumnCount;
-            int rw = addr / BinGrid.ColumnCount;
+            int column = addr % BinGrid.ColumnCount;
+            int row = addr / BinGrid.ColumnCount;
 
-            if (BinGrid.rowList.Count > rw)
+            if (BinGrid.rowList.Count > row)
             {
-                this.BinGrid.rowList[rw].cellList[sc].Text = Utility.Binary2Text(val);
-                this.ASCIIGrid.rowList[rw].cellList[sc].Text = Utility.HexText2Show(val);
+                this.BinGrid.rowList[row].cellList[column].Text = Utility.Binary2Text(val);
+                this.ASCIIGrid.rowList[row].cellList[column].Text = Utility.HexText2Show(val);
             }
             this.FillRows(this.mFirstAddress2Show);
             this.Invalidate();
@@ -786,10 +786,10 @@ namespace BinEditor
         public byte GetCellValueB(int addr)
         {
             // Addresses beyond the stored bytes read as 0xFF instead of throwing.
-            if (mTmp.Count <= addr)
+            if (mBytes.Count <= addr)
                 return 0xFF;
 
-            return (byte)mTmp[addr];
+            return (byte)mBytes[addr];
         }
       
         public char GetCellValue(int addr)
@@ -798,7 +798,7 @@ namespace BinEditor
         }
         public void AddBytes(char[] b, int count)
         {
-            byte[] bz = new byte[ count];
+            byte[] bytes = new byte[ count];
 
             int i = 0;
 
@@ -807,14 +807,14 @@ namespace BinEditor
             for (; i < count; i++)
 
 
-                bz[i] = (byte)b[i];
-            AddBytes(bz, count);
+                bytes[i] = (byte)b[i];
+            AddBytes(bytes, count);
         }
         private void AddBytes(byte[] b, int count)
         {
             // Bytes are appended after the current end, and the view stays at the same first
             // address.
-            mTmp.AddRange(b);
+            mBytes.AddRange(b);
             AdjustScrollbars();
             FillRows(mFirstAddress2Show);
             this.Invalidate();
@@ -904,7 +904,7 @@ namespace BinEditor
 
             // Row count is rounded up so a partly filled last row still counts. For example, 33
             // bytes in 16 columns gives 3 rows, which at 20 px is 60 px.
-            vsize.Height += BinGrid.CellSize.Height * (mTmp.Count / ColumnCount + (mTmp.Count % ColumnCount > 0 ? 1 : 0));
+            vsize.Height += BinGrid.CellSize.Height * (mBytes.Count / ColumnCount + (mBytes.Count % ColumnCount > 0 ? 1 : 0));
             vsize.Width += CellSize.Width * BinGrid.ColumnCount;
             return vsize;
         }
@@ -917,26 +917,26 @@ namespace BinEditor
 
             // The scroll value is in pixels, so it is converted to a whole row index. For example,
             // value 45 with 20 px cells gives row 2, and with 16 columns the first address is 32.
-            int si = vScrollBar.Value / CellSize.Height;
-            mFirstAddress2Show = ((si)) * ColumnCount;
+            int firstRow = vScrollBar.Value / CellSize.Height;
+            mFirstAddress2Show = firstRow * ColumnCount;
             if (OnScrollMove != null)
-                OnScrollMove((si) * ColumnCount);
+                OnScrollMove(firstRow * ColumnCount);
 
 
-            FillRows((si) * ColumnCount);
+            FillRows(firstRow * ColumnCount);
 
 
             if (this.BinGrid.SELECTED != null)
             {
-                int faddr = this.BinGrid.GetFirstSelectedAddress();
+                int firstSelectedAddress = this.BinGrid.GetFirstSelectedAddress();
 
                 // The selection is shown only while its first address lies inside the visible
                 // window. It is then moved to the window-relative position, otherwise it is
                 // hidden.
-                if (faddr >= mFirstAddress2Show && faddr <= mFirstAddress2Show + (BinGrid.Size.Height / CellSize.Height) * ColumnCount)
+                if (firstSelectedAddress >= mFirstAddress2Show && firstSelectedAddress <= mFirstAddress2Show + (BinGrid.Size.Height / CellSize.Height) * ColumnCount)
                 {
                     int cnt = BinGrid.SELECTED.Length;
-                    BinGrid.SetSelected(faddr - (si) * ColumnCount, cnt);
+                    BinGrid.SetSelected(firstSelectedAddress - firstRow * ColumnCount, cnt);
                 }
                 else
                     BinGrid.HideSelected();
@@ -951,45 +951,45 @@ namespace BinEditor
 
             int i;
             int cnt = 0;
-            int binCount;
+            int endAddress;
 
             // Cells prepared per screen are one row more than fully fit. For example, a 408 px
             // grid with 20 px cells gives (20 + 1) * 16 = 336 cells.
-            int c = ((BinGrid.Size.Height / CellSize.Height) + 1) * ColumnCount;
+            int cellCount = ((BinGrid.Size.Height / CellSize.Height) + 1) * ColumnCount;
 
-            for (i = start_addr, binCount = start_addr + c; i < binCount; i++)
+            for (i = start_addr, endAddress = start_addr + cellCount; i < endAddress; i++)
             {
-                // Here rw is the column within the row and sc is the row index, counted from the
-                // first visible cell rather than from address zero.
-                int rw = cnt % BinGrid.ColumnCount;
-                int sc = cnt / BinGrid.ColumnCount;
+                // The row index is counted from the first visible cell rather than from address
+                // zero.
+                int column = cnt % BinGrid.ColumnCount;
+                int row = cnt / BinGrid.ColumnCount;
                 cnt++;
 
                 // Cells past the end of the stored bytes are blanked and get ADDRESS -1, so an
                 // edit there is not mistaken for a real address.
-                if (i >= mTmp.Count)
+                if (i >= mBytes.Count)
                 {
-                    this.BinGrid.rowList[sc].cellList[rw].Text = "";
-                    ((BinTag)this.BinGrid.rowList[sc].cellList[rw].Tag).ADDRESS = -1;
-                    this.ASCIIGrid.rowList[sc].cellList[rw].Text = "";
+                    this.BinGrid.rowList[row].cellList[column].Text = "";
+                    ((BinTag)this.BinGrid.rowList[row].cellList[column].Tag).ADDRESS = -1;
+                    this.ASCIIGrid.rowList[row].cellList[column].Text = "";
 
                 }
                 else
                 {
-                    this.BinGrid.rowList[sc].cellList[rw].Text = Utility.Binary2Text((byte)(mTmp[i]));
+                    this.BinGrid.rowList[row].cellList[column].Text = Utility.Binary2Text((byte)mBytes[i]);
 
-                    ((BinTag)this.BinGrid.rowList[sc].cellList[rw].Tag).ADDRESS = i;
-                    ((BinTag)this.BinGrid.rowList[sc].cellList[rw].Tag).VALUE = (byte)(mTmp[i]);
+                    ((BinTag)this.BinGrid.rowList[row].cellList[column].Tag).ADDRESS = i;
+                    ((BinTag)this.BinGrid.rowList[row].cellList[column].Tag).VALUE = (byte)mBytes[i];
 
 
-                    this.ASCIIGrid.rowList[sc].cellList[rw].Text = Utility.HexText2Show((byte)(mTmp[i]));
+                    this.ASCIIGrid.rowList[row].cellList[column].Text = Utility.HexText2Show((byte)mBytes[i]);
                 }
                 // The row label is rewritten only when the address starts a row. This holds
                 // because start_addr is always a multiple of ColumnCount when it comes from
                 // scrolling or zero.
                 if (i % ColumnCount == 0)
                 {
-                    addressGrid.rowList[sc].cellList[0].Text = "0x" + i.ToString("X");
+                    addressGrid.rowList[row].cellList[0].Text = "0x" + i.ToString("X");
 
                 }
 
