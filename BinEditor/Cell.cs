@@ -1,7 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
 using System.Windows.Forms;
 
 namespace BinEditor
@@ -126,28 +124,27 @@ namespace BinEditor
 			Rectangle rc = new Rectangle(x, y, GetSize().Width, GetSize().Height);
 
 			Color tClr=textColor;
-			bool IsSelect=bSelected;
 			// Preforme real work
-			Color lightBckClr=IsSelect?Color.FromArgb(255,SystemColors.Highlight ):backColor;
-			if(IsSelect)tClr=SystemColors.HighlightText;
+			Color lightBckClr=bSelected?Color.FromArgb(255,SystemColors.Highlight ):backColor;
+			if(bSelected)tClr=SystemColors.HighlightText;
 
 			using(SolidBrush b=new SolidBrush(lightBckClr)) g.FillRectangle(b, rc);
 			if (row.grid.ShowGrid)
 			{
-				using(Pen p=new Pen(row.grid.GridLineColor, (float)(1))) g.DrawRectangle(p, rc);
+				using(Pen p=new Pen(row.grid.GridLineColor, 1)) g.DrawRectangle(p, rc);
 			}
 
-			int bufHeight=row.grid.textHeight;
+			int fontHeight=row.grid.textHeight;
 			// A textHeight of -1 means the font fills the cell height less 2 pixels; with a 20
 			// pixel cell the font is 18 pixels.
-			if(bufHeight==-1)bufHeight=rc.Height-2;
+			if(fontHeight==-1)fontHeight=rc.Height-2;
 
 			StringFormat sf=new StringFormat();
 			sf.Alignment=StringAlignment.Center;
 			sf.LineAlignment=StringAlignment.Center;
 			sf.FormatFlags=StringFormatFlags.NoWrap;
 			sf.Trimming=StringTrimming.None;
-			Font fnt=new Font(row.grid.FontName,bufHeight,row.grid.FontStyle,GraphicsUnit.Pixel);
+			Font fnt=new Font(row.grid.FontName,fontHeight,row.grid.FontStyle,GraphicsUnit.Pixel);
 			SolidBrush sb=new SolidBrush(tClr);
 			g.DrawString(text, fnt, sb, rc, sf);
 			sb.Dispose(); fnt.Dispose(); sf.Dispose();
@@ -265,12 +262,12 @@ namespace BinEditor
 			else
 			{
 				System.Collections.ArrayList cells = new System.Collections.ArrayList();
-				System.Collections.ArrayList buyes = new System.Collections.ArrayList();
+				System.Collections.ArrayList bytes = new System.Collections.ArrayList();
 				// The earlier of the two cells starts the walk, so dragging backwards gives the
 				// same range as dragging forwards.
-				Cell maxCell = mGrid.GetFirstOfCell(beginCell, c);
+				Cell firstCell = mGrid.GetFirstOfCell(beginCell, c);
 				Cell lastCell;
-				if (maxCell == beginCell)
+				if (firstCell == beginCell)
 				{
 					lastCell = c;
 				}
@@ -278,26 +275,25 @@ namespace BinEditor
 				{
 					lastCell = beginCell;
 				}
-				cells.Add(maxCell);
-				mFirstAddress = ((BinTag)maxCell.Tag).ADDRESS;
-				buyes.Add(((BinTag)maxCell.Tag).VALUE);
-				Cell ptrC = maxCell;
+				cells.Add(firstCell);
+				mFirstAddress = ((BinTag)firstCell.Tag).ADDRESS;
+				bytes.Add(((BinTag)firstCell.Tag).VALUE);
+				Cell ptrC = firstCell;
 				// Walks forward with GetNextCell until the later cell; this relies on that cell
 				// being reachable from the earlier one.
 				while (ptrC != lastCell)
 				{
 					ptrC = mGrid.GetNextCell(ptrC);
 					cells.Add(ptrC);
-					buyes.Add(((BinTag)ptrC.Tag).VALUE);
+					bytes.Add(((BinTag)ptrC.Tag).VALUE);
 				}
 
 				// Affetc
 				selectedCells = new Cell[cells.Count];
-				selectedBytes = new byte[buyes.Count];
+				selectedBytes = new byte[bytes.Count];
 
-				buyes.CopyTo(selectedBytes);
+				bytes.CopyTo(selectedBytes);
 				cells.CopyTo(selectedCells);
-				buyes.CopyTo(selectedBytes);
 			}
 			SetSelectState(selectedCells, true);
 		}

@@ -187,12 +187,12 @@ namespace BinEditor
 			{
 				// Opacity is stored as 0-255 and exposed as a percent: setting 50 stores 128, and
 				// reading 128 gives 50.
-				double op = (double)Opacity/2.55 + 0.5;
+				double op = Opacity/2.55 + 0.5;
 				return (int)op;
 			}
 			set
 			{
-				Opacity = (int)((double)value*0.01*255 + 0.5);
+				Opacity = (int)(value*0.01*255 + 0.5);
 				Invalidate();
 			}
 		}
@@ -394,7 +394,7 @@ namespace BinEditor
 				if(realPos>ClientRectangle.Bottom) break;
 				realPos+=CellSize.Height;
 			}
-			int realXPos=0;
+			int lineYPos=0;
 			if (ShowGrid) return;
 			Pen pen=new Pen(GridLineColor,1);
 			realPos=0;
@@ -406,16 +406,15 @@ namespace BinEditor
 					pos+=CellSize.Height;
 					continue;
 				}
-				// Despite its name, realXPos is a y position; each line sits at the bottom edge of
-				// a visible row and spans ColumnCount cells.
-				realXPos+=CellSize.Height;
+				// Each line sits at the bottom edge of a visible row and spans ColumnCount cells.
+				lineYPos+=CellSize.Height;
 				
 				g.DrawLine(
 					pen,
 					0,
-					realXPos,
+					lineYPos,
 					CellSize.Width*ColumnCount,
-					realXPos);
+					lineYPos);
 				
 				if(realPos>ClientRectangle.Bottom) break;
 				realPos+=CellSize.Height;
@@ -649,13 +648,13 @@ namespace BinEditor
 				if (editedText.Length >= MaxCellTextLength)
 				{
 					OnChangeCellText(cellSelecter.SELECTED[0]);
-					Cell c1=GetNextCell(cellSelecter.SELECTED[0]);
+					Cell nextCell=GetNextCell(cellSelecter.SELECTED[0]);
 					editedCell=null;
 					// ADDRESS -1 marks a non-addressable cell; typing never advances onto one and
 					// clears the selection instead.
-					if(c1 != null && ((BinTag)c1.Tag).ADDRESS!=-1)
+					if(nextCell != null && ((BinTag)nextCell.Tag).ADDRESS!=-1)
 					{
-						SetSelected(c1);
+						SetSelected(nextCell);
 						editedText="";
 						return;
 					}
