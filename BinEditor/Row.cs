@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 namespace BinEditor
 {
 	public class Row
@@ -97,8 +96,7 @@ namespace BinEditor
 		/// </summary>
 		protected override void OnRemove( int index, Object value )
 		{
-			Row b = (Row)value;
-			b.Dispose();
+			((Row)value).Dispose();
 		}
 
 		protected override void OnSet( int index, Object oldValue, Object newValue )

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 
 namespace BinEditor
 {
@@ -12,8 +11,7 @@ namespace BinEditor
         /// </summary>
         public static string Binary2Text(byte b)
         {
-            string sRtv = "";
-            sRtv = Hex2Ascii((byte)((b & 0xF0) >> 4));
+            string sRtv = Hex2Ascii((byte)((b & 0xF0) >> 4));
             sRtv += Hex2Ascii((byte)(b & 0x0F));
             return sRtv;
         }
@@ -24,8 +22,7 @@ namespace BinEditor
         public static string Hex2Ascii(byte b)
         {
             char[] hexChar = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
-            string s = new string(hexChar[b], 1);
-            return s;
+            return new string(hexChar[b], 1);
         }
 
         public static string HexText2Show(byte b)
@@ -41,11 +38,9 @@ namespace BinEditor
         public static byte[] Text2Binary(string txt)
         {
             byte[] bTmp = new byte[txt.Length / 2 + txt.Length % 2];
-            int i; 
-            char[] cTmp;
-            cTmp = txt.ToCharArray();
+            char[] cTmp = txt.ToCharArray();
              
-            for (i = 0; i < txt.Length; i += 2)
+            for (int i = 0; i < txt.Length; i += 2)
             {
                 string tmp = i + 1 < txt.Length ? cTmp[i].ToString() + cTmp[i + 1].ToString() : cTmp[i].ToString();
                 bTmp[i / 2] = System.Byte.Parse(tmp, System.Globalization.NumberStyles.AllowHexSpecifier);
