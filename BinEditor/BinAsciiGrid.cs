@@ -322,7 +322,7 @@ namespace BinEditor
             this.addressGrid.AllowedSigns = new char[0];
             this.addressGrid.BackColor = System.Drawing.SystemColors.Control;
             this.addressGrid.CellSize = new System.Drawing.Size(50, 20);
-            this.addressGrid.ColumnCount = 16;
+            this.addressGrid.ColumnCount = DEFAULT_COLUMN_COUNT;
             this.addressGrid.FontName = "Arial";
             this.addressGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.addressGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
@@ -345,7 +345,7 @@ namespace BinEditor
             this.ASCIIGrid.AllowedSigns = new char[0];
             this.ASCIIGrid.BackColor = System.Drawing.SystemColors.Control;
             this.ASCIIGrid.CellSize = new System.Drawing.Size(8, 20);
-            this.ASCIIGrid.ColumnCount = 16;
+            this.ASCIIGrid.ColumnCount = DEFAULT_COLUMN_COUNT;
             this.ASCIIGrid.FontName = "Microsoft Sans Serif";
             this.ASCIIGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.ASCIIGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
@@ -403,7 +403,7 @@ namespace BinEditor
             this.BinGrid.AllowedSigns = new char[0];
             this.BinGrid.BackColor = System.Drawing.SystemColors.Control;
             this.BinGrid.CellSize = new System.Drawing.Size(16, 20);
-            this.BinGrid.ColumnCount = 16;
+            this.BinGrid.ColumnCount = DEFAULT_COLUMN_COUNT;
             this.BinGrid.FontName = "Microsoft Sans Serif";
             this.BinGrid.FontStyle = System.Drawing.FontStyle.Regular;
             this.BinGrid.GridLineColor = System.Drawing.SystemColors.GrayText;
