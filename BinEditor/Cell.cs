@@ -147,7 +147,9 @@ namespace BinEditor
 			Font fnt=new Font(row.grid.FontName,fontHeight,row.grid.FontStyle,GraphicsUnit.Pixel);
 			SolidBrush sb=new SolidBrush(tClr);
 			g.DrawString(text, fnt, sb, rc, sf);
-			sb.Dispose(); fnt.Dispose(); sf.Dispose();
+			sb.Dispose();
+			fnt.Dispose();
+			sf.Dispose();
 		}
 
 		/// <summary>
